@@ -1,0 +1,8 @@
+public enum ActivationType
+{
+	Immediately,
+	Timer,
+	TimerAfterCapture,
+	ServerDamagePercent,
+	GroupDestroyOrCapture
+}

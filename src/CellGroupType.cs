@@ -1,0 +1,6 @@
+public enum CellGroupType
+{
+	OneMainCell,
+	AllCellsEqual,
+	PercentOfMainCells
+}

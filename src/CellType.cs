@@ -1,0 +1,7 @@
+public enum CellType
+{
+	Explosive,
+	Rocket,
+	RocketLauncher,
+	Server
+}

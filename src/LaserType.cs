@@ -1,0 +1,5 @@
+public enum LaserType
+{
+	Standard,
+	DamageIncreased
+}

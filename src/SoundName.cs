@@ -1,0 +1,25 @@
+public enum SoundName
+{
+	MainTheme,
+	ButtonUI,
+	LaserStart,
+	LaserMoving,
+	LaserEnd,
+	LaserDealDamage,
+	CellDestroyed_1,
+	CellDestroyed_2,
+	CellHitServer,
+	VirusMove,
+	VirusTakeDamage,
+	VirusDead,
+	Victory,
+	GameOver,
+	ReviveTimer,
+	FirewallDamage,
+	RocketCellLaunch,
+	Explosion,
+	Explosion_1,
+	Explosion_2,
+	BarrierCrash1,
+	BarrierCrash2
+}
