@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+/// <summary>
+/// The start: runs the game from '_Main Menu' (or --scene NAME; --release for a release build) and
+/// turns typed commands into the pointer, keys and UI clicks, printing what the screen shows.
+/// </summary>
+public static class Program
+{
+	private static readonly List<string> Log = new List<string>();
+
+	public static void Main(string[] args)
+	{
+		int sceneArg = Array.IndexOf(args, "--scene");
+		Debug.Logged += (kind, message) => Log.Add(kind == "Log" ? message : kind + ": " + message);
+		GameWorld.Start(sceneArg >= 0 ? args[sceneArg + 1] : "_Main Menu", args.Contains("--release"));
+		Host.Step();
+		Print("start");
+		string line;
+		while (!Application.QuitRequested && (line = Console.ReadLine()) != null)
+		{
+			if (line.Trim().Length == 0) continue;
+			try { Run(line.Trim().Split(' ', 2)); }
+			catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException) { Log.Add("Unknown command: " + line); }
+			Print(line.Trim());
+		}
+		if (Application.QuitRequested) Console.WriteLine("The game quit.");
+	}
+
+	private static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+	private static void Pointer(string xy)
+	{
+		var p = xy.Split(' ');
+		Host.SetPointer(Camera.main.WorldToScreenPoint(new Vector3(F(p[0]), F(p[1]))));
+	}
+
+	private static void Run(string[] command)
+	{
+		switch (command[0])
+		{
+			case "press": Pointer(command[1]); Host.SetButton(true); Host.Step(); break;
+			case "move": Pointer(command[1]); Host.Step(); break;
+			case "release": Host.SetButton(false); Host.Step(); break;
+			case "tap": Pointer(command[1]); Host.SetButton(true); Host.Step(); Host.SetButton(false); Host.Step(); break;
+			case "key": Host.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), command[1])); Host.Step(); break;
+			case "click": if (!Click(command[1])) Log.Add("Nothing to click named " + command[1]); Host.Step(); break;
+			case "wait": Host.Run(F(command[1])); break;
+			default: throw new FormatException();
+		}
+	}
+
+	/// <summary>Clicks the active, interactable button or toggle of that name, or of that label (the level buttons).</summary>
+	public static bool Click(string name)
+	{
+		var selectable = UnityEngine.Object.FindObjectsOfType<Selectable>()
+			.FirstOrDefault(s => (s.name == name || s.GetComponentInChildren<Text>()?.text == name) && s.interactable);
+		if (selectable is Button button) button.onClick.Invoke();
+		else if (selectable is Toggle toggle) toggle.isOn = !toggle.isOn;
+		return selectable != null;
+	}
+
+	private static string P(Vector2 v) => $"({v.x:0.##}, {v.y:0.##})";
+
+	private static void Print(string command)
+	{
+		Console.WriteLine($"> {command}");
+		Console.WriteLine($"  scene: {SceneManager.GetActiveScene().name}, time {Time.time:0.##} s");
+		var menu = UnityEngine.Object.FindObjectOfType<MainMenuView>();
+		if (menu != null) PrintMenu();
+		else PrintLevel();
+		foreach (var label in GUI.Labels) Console.WriteLine($"  fps label: {label}");
+		foreach (var entry in Log) Console.WriteLine($"  log: {entry}");
+		Log.Clear();
+	}
+
+	private static void PrintMenu()
+	{
+		var panel = new[] { "Main Panel", "Levels Panel", "Settings Panel" }.FirstOrDefault(n => UnityEngine.Object.FindObjectsOfType<Transform>().Any(t => t.name == n));
+		Console.WriteLine($"  open panel: {panel}");
+		var content = UnityEngine.Object.FindObjectOfType<ScrollRect>()?.content;
+		if (content != null)
+			Console.WriteLine("  level buttons: " + string.Join(" ", content.GetComponentsInChildren<Button>().Select(b =>
+				$"[{b.GetComponentInChildren<Text>().text}{(b.GetComponent<Image>().sprite?.name == "Passed Level" ? " passed" : "")}{(b.interactable ? "" : " locked")}]")));
+		foreach (var toggle in UnityEngine.Object.FindObjectsOfType<Toggle>())
+			Console.WriteLine($"  toggle {toggle.name}: {(toggle.isOn ? "on" : "off")}");
+	}
+
+	private static void PrintLevel()
+	{
+		var virus = UnityEngine.Object.FindObjectOfType<Virus>();
+		if (virus == null) return;
+		var level = Container.Get<LevelController>();
+		Console.WriteLine($"  virus: health {virus.CurrentHealth:0.#}/{virus.MaxHealth:0} at {P(virus.transform.position)}, level {(level.IsLevelActive ? "active" : "not active")}");
+		var line = virus.GetComponentInChildren<LineRenderer>();
+		if (line != null && line.enabled)
+		{
+			var points = new List<Vector2>();
+			foreach (Vector2 point in line.Positions)
+				if (points.Count == 0 || Vector2.Distance(points.Last(), point) > 0.01f) points.Add(point);
+			Console.WriteLine("  laser: " + string.Join(" -> ", points.Select(P)));
+		}
+		foreach (var cell in UnityEngine.Object.FindObjectsOfType<BaseCell>().Where(c => !(c is InitialCell)))
+			Console.WriteLine($"  {cell.GetType().Name} '{cell.name}' at {P(cell.transform.position)}: health {cell.Health:0.#}/{cell.MaxHealth:0.#}{(cell.IsCaptured ? ", captured" : "")}");
+		foreach (var server in UnityEngine.Object.FindObjectsOfType<ServerCell>().Where(s => s.HpText != null && s.HpText.enabled))
+			Console.WriteLine($"  HP label of '{server.name}': \"{server.HpText.text}\" turned {server.HpText.transform.eulerAngles.z:0}°");
+		var end = UnityEngine.Object.FindObjectsOfType<Text>().FirstOrDefault(t => t.name == "End Game Text");
+		if (end != null)
+		{
+			var buttons = UnityEngine.Object.FindObjectsOfType<Button>().Where(b => b.transform.parent == end.transform.parent).Select(b => b.name);
+			var timer = UnityEngine.Object.FindObjectsOfType<Image>().FirstOrDefault(i => i.name == "Revive Timer");
+			Console.WriteLine($"  end panel: \"{end.text}\" [{string.Join("] [", buttons)}]" + (timer != null ? $" revive timer {timer.fillAmount:0.##}" : ""));
+		}
+		var tutorial = Container.Get<TutorialController>();
+		if (tutorial.IsTutorialInProgress)
+			foreach (var stage in tutorial.Stages.Where(s => s.StageObject.activeSelf))
+				Console.WriteLine($"  tutorial: {string.Join(", ", stage.Steps.Where(s => s.activeSelf).Select(s => s.name))}");
+	}
+}

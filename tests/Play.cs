@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Starts the game through the example's prefabs and scenes, as a new player would.</summary>
+public static class Play
+{
+	public static readonly List<string> Log = new List<string>();
+	private static readonly string PrefsFile = Path.Combine(Path.GetTempPath(), $"virus-prefs-{Environment.ProcessId}.json");
+
+	static Play()
+	{
+		Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", PrefsFile);
+		Debug.Logged += (kind, message) => Log.Add(kind == "Log" ? message : kind + ": " + message);
+	}
+
+	/// <summary>A new player; prefs is the saved PlayerPrefs file, none when null.</summary>
+	public static void Start(string scene = "_Main Menu", bool release = false, string prefs = null, bool keepPrefs = false)
+	{
+		if (!keepPrefs)
+		{
+			if (prefs == null) File.Delete(PrefsFile);
+			else File.WriteAllText(PrefsFile, prefs);
+		}
+		Log.Clear();
+		GameWorld.Start(scene, release);
+		Host.Step();
+	}
+
+	public static void Frames(int count = 1)
+	{
+		for (int i = 0; i < count; i++) Host.Step();
+	}
+
+	public static void Wait(float seconds) => Host.Run(seconds);
+
+	/// <summary>The object of that name under an active root, itself active or not.</summary>
+	public static GameObject Find(string name) => UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)
+		.SelectMany(t => t.GetComponentsInChildren<Transform>(true)).FirstOrDefault(t => t.name == name)?.gameObject;
+
+	public static T Find<T>(string name) where T : Component => Find(name)?.GetComponent<T>();
+
+	public static bool Click(string name)
+	{
+		bool clicked = Program.Click(name);
+		Host.Step();
+		return clicked;
+	}
+
+	public static List<string> Played(string sound) => Container.Get<AudioController>().GetComponents<AudioSource>()
+		.SelectMany(s => s.Played).Select(c => c.name).Where(n => n == sound).ToList();
+
+	public static bool Looping(SoundName sound) => Container.Get<AudioController>().GetComponents<AudioSource>()
+		.Any(s => s.loop && s.isPlaying && s.clip.name == sound.ToString());
+
+	public static void NoErrors() => Assert.DoesNotContain(Log, l => l.StartsWith("Error") || l.StartsWith("Exception"));
+}
