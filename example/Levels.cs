@@ -16,7 +16,6 @@ public static class Levels
 			case "Level 1":
 				var server = Server("Server 1", new Vector2(0, 12), DataCells("Server 1 Cells", new Vector2(-2, 8), new Vector2(0, 8), new Vector2(2, 8)));
 				Initial(new Vector2(0, 0), server.transform);
-				Mirror(new Vector2(4.5f, 4));
 				break;
 			case "Level 2":
 				var first = Server("Server 1", new Vector2(0, 12), DataCells("Server 1 Cells", new Vector2(-2, 8), new Vector2(0, 8), new Vector2(2, 8)));
@@ -25,8 +24,9 @@ public static class Levels
 				Initial(new Vector2(0, 0), first.transform);
 				break;
 			case "Level 3":
-				var third = Server("Server 1", new Vector2(0, 12), DataCells("Server 1 Cells", new Vector2(-3, 8), new Vector2(3, 8)));
+				var third = Server("Server 1", new Vector2(6, 11), DataCells("Server 1 Cells", new Vector2(3, 7), new Vector2(5, 8.5f)));
 				Initial(new Vector2(0, 0), third.transform);
+				Mirror(new Vector2(4.5f, 4));
 				break;
 		}
 	}
@@ -54,6 +54,7 @@ public static class Levels
 		server.IsImmuneToLaser = true;
 		server.transform.localScale = new Vector3(2, 2, 1);
 		Set(server, "_cellsContainer", cells);
+		Set(server, "_shield", Inactive(Make("Shield", server.transform)));
 		return server;
 	}
 

@@ -97,6 +97,8 @@ public static class Program
 		if (virus == null) return;
 		var level = Container.Get<LevelController>();
 		Console.WriteLine($"  virus: health {virus.CurrentHealth:0.#}/{virus.MaxHealth:0} at {P(virus.transform.position)}, level {(level.IsLevelActive ? "active" : "not active")}");
+		var camera = Camera.main.transform;
+		Console.WriteLine($"  camera: at {P(camera.position)} turned {Mathf.RoundToInt(camera.eulerAngles.z) % 360}°");
 		var line = virus.GetComponentInChildren<LineRenderer>();
 		if (line != null && line.enabled)
 		{
@@ -108,7 +110,7 @@ public static class Program
 		foreach (var cell in UnityEngine.Object.FindObjectsOfType<BaseCell>().Where(c => !(c is InitialCell)))
 			Console.WriteLine($"  {cell.GetType().Name} '{cell.name}' at {P(cell.transform.position)}: health {cell.Health:0.#}/{cell.MaxHealth:0.#}{(cell.IsCaptured ? ", captured" : "")}");
 		foreach (var server in UnityEngine.Object.FindObjectsOfType<ServerCell>().Where(s => s.HpText != null && s.HpText.enabled))
-			Console.WriteLine($"  HP label of '{server.name}': \"{server.HpText.text}\" turned {server.HpText.transform.eulerAngles.z:0}°");
+			Console.WriteLine($"  HP label of '{server.name}': \"{server.HpText.text}\" turned {Mathf.RoundToInt(server.HpText.transform.eulerAngles.z) % 360}°");
 		var end = UnityEngine.Object.FindObjectsOfType<Text>().FirstOrDefault(t => t.name == "End Game Text");
 		if (end != null)
 		{

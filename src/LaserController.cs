@@ -80,6 +80,7 @@ public class LaserController : MonoBehaviour
             _laserDamageZone.transform.position = localPos;
         }
 
+        _lineRenderer.widthCurve = CurveLaserWidth(_laserPositions);
         // Every point is doubled, so [a, b] becomes [a, a, b, b] before it is passed on.
         _laserPositions = _laserPositions.SelectMany(x => Enumerable.Range(0, 2), (x, y) => x).ToList().AccurateLaserLineList();
         _lineRenderer.positionCount = _laserPositions.Count;
@@ -191,6 +192,7 @@ public class LaserController : MonoBehaviour
 
     public void SetLaserColor(Gradient newColor)
     {
+        _lineRenderer.colorGradient = newColor;
     }
     
     [Serializable]

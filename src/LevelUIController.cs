@@ -155,10 +155,10 @@ public class LevelUIController : MonoBehaviour, IController
         {
             _reviveTimerImage.fillAmount = 1;
             _reviveTimerImage.color = new Color(0, 0.78f, 0);
-            Container.Get<AudioController>().PlayLoopSound(SoundName.ReviveTimer);
             // Any earlier countdown is stopped first so that two subscriptions never drain the
             // same image or call Restart twice.
             StopReviveDisposable();
+            Container.Get<AudioController>().PlayLoopSound(SoundName.ReviveTimer);
             _reviveTimerDisposable = this.UpdateAsObservable().Subscribe(x =>
             {
                 // Uses unscaled time, so the countdown keeps running while timeScale is 0. It

@@ -32,13 +32,13 @@ public class ServerCell : BaseCell
 
 	public Transform ObjectToAim=>_objectToAim;
 	
-	public override void Init()
+	private void Start()
 	{
-		base.Init();
 		if (_controlledByGroup == null)
 		{
 			// Grouped servers get health from their group; standalone ones get one point per data
-			// cell.
+			// cell. As the group's, the label is made from Start, once sceneLoaded has set the
+			// level data and the previous level's labels are gone.
 			InitServerHealth(CalculateHealthByDataCells(), false);
 		}
 	}

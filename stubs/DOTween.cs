@@ -131,7 +131,7 @@ namespace DG.Tweening
 			foreach (var tween in Active.ToList())
 			{
 				if (tween.Target is UnityEngine.Object o && o == null) tween.Killed = true;
-				tween.Advance(Time.unscaledDeltaTime);
+				if (!Engine.Guard(() => tween.Advance(Time.unscaledDeltaTime))) tween.Killed = true;
 			}
 			Active.RemoveAll(t => t.Killed || t.Completed);
 		}

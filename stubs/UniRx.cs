@@ -68,7 +68,7 @@ namespace UniRx
 		{
 			var tasks = _tasks;
 			_tasks = new List<Func<bool>>();
-			var kept = tasks.Where(t => t()).ToList();
+			var kept = tasks.Where(t => { bool more = false; return Engine.Guard(() => more = t()) && more; }).ToList();
 			kept.AddRange(_tasks);
 			_tasks = kept;
 		}

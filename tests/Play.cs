@@ -40,6 +40,45 @@ public static class Play
 
 	public static void Wait(float seconds) => Host.Run(seconds);
 
+	/// <summary>Starts the level and waits until it is active and its first section is in place.</summary>
+	public static void Level(string name, bool release = false, string prefs = null)
+	{
+		Start(name, release, prefs);
+		Wait(3.5f);
+	}
+
+	public static void Pointer(float x, float y) => Host.SetPointer(Camera.main.WorldToScreenPoint(new Vector3(x, y)));
+
+	public static void Press(float x, float y)
+	{
+		Pointer(x, y);
+		Host.SetButton(true);
+		Host.Step();
+	}
+
+	public static void Release()
+	{
+		Host.SetButton(false);
+		Host.Step();
+	}
+
+	public static void Hold(float x, float y, float seconds)
+	{
+		Press(x, y);
+		Wait(seconds);
+		Release();
+	}
+
+	public static void Key(KeyCode key)
+	{
+		Host.PressKey(key);
+		Host.Step();
+	}
+
+	public static T Cell<T>(string name) where T : BaseCell => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => c.name == name);
+
+	public static LineRenderer Laser => Container.Get<Virus>().GetComponentInChildren<LineRenderer>();
+
 	/// <summary>The object of that name under an active root, itself active or not.</summary>
 	public static GameObject Find(string name) => UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)
 		.SelectMany(t => t.GetComponentsInChildren<Transform>(true)).FirstOrDefault(t => t.name == name)?.gameObject;
@@ -58,6 +97,8 @@ public static class Play
 
 	public static bool Looping(SoundName sound) => Container.Get<AudioController>().GetComponents<AudioSource>()
 		.Any(s => s.loop && s.isPlaying && s.clip.name == sound.ToString());
+
+	public static void Near(Vector2 expected, Vector3 actual) => Assert.True(Vector2.Distance(expected, actual) < 0.01f, $"Expected {expected}, got {actual}");
 
 	public static void NoErrors() => Assert.DoesNotContain(Log, l => l.StartsWith("Error") || l.StartsWith("Exception"));
 }

@@ -129,7 +129,6 @@ namespace UnityEngine
 			foreach (var c in source._components)
 			{
 				var cc = (Component)Activator.CreateInstance(c.GetType());
-				cc.name = c.name;
 				cc._gameObject = copy;
 				copy._components.Add(cc);
 				map[c] = cc;
@@ -201,6 +200,13 @@ namespace UnityEngine
 			if (method == null) return;
 			try { method.Invoke(target, args); }
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+		}
+
+		/// <summary>Runs a callback; an exception is logged and the frame goes on, as in Unity.</summary>
+		internal static bool Guard(Action action)
+		{
+			try { action(); return true; }
+			catch (Exception e) { Debug.LogException(e); return false; }
 		}
 
 		internal static void SendToObject(GameObject g, string message, params object[] args)

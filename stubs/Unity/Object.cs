@@ -10,7 +10,8 @@ namespace UnityEngine
 	public class Object
 	{
 		internal bool _destroyed;
-		public string name;
+		private string _name;
+		public virtual string name { get => _name; set => _name = value; }
 
 		private static bool IsNull(Object o) => (object)o == null || o._destroyed;
 		public static bool operator ==(Object a, Object b) => IsNull(a) || IsNull(b) ? IsNull(a) && IsNull(b) : ReferenceEquals(a, b);
@@ -67,7 +68,6 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			var component = (Component)Activator.CreateInstance(type);
-			component.name = name;
 			component._gameObject = this;
 			_components.Add(component);
 			foreach (RequireComponent required in type.GetCustomAttributes(typeof(RequireComponent), true))
@@ -94,6 +94,7 @@ namespace UnityEngine
 	public class Component : Object
 	{
 		internal GameObject _gameObject;
+		public override string name { get => _gameObject.name; set => _gameObject.name = value; }
 		public GameObject gameObject => _gameObject;
 		public Transform transform => _gameObject.transform;
 		public string tag { get => _gameObject.tag; set => _gameObject.tag = value; }

@@ -243,7 +243,11 @@ namespace UnityEngine.SceneManagement
 			Active = default;
 			sceneLoaded = null;
 		}
-		internal static void RaiseLoaded(Scene scene) => sceneLoaded?.Invoke(scene, LoadSceneMode.Single);
+		internal static void RaiseLoaded(Scene scene)
+		{
+			foreach (Action<Scene, LoadSceneMode> handler in sceneLoaded?.GetInvocationList() ?? new Delegate[0])
+				Engine.Guard(() => handler(scene, LoadSceneMode.Single));
+		}
 		public static Scene GetActiveScene() => Active;
 		public static void LoadScene(string sceneName) => Engine.PendingScene = sceneName;
 		public static void LoadScene(int sceneBuildIndex)
