@@ -28,8 +28,7 @@ public class Explosion : MonoBehaviour
 
     public void Explode(Vector3 position, float radius, float damageAmount, float force, ExplosiveCellGroup explosiveGroup)
     {
-        // explosiveGroup is not passed on, so the group filter below never applies from here.
-        StartCoroutine(ExplosionInProgress(position, radius, damageAmount, force));
+        StartCoroutine(ExplosionInProgress(position, radius, damageAmount, force, explosiveGroup));
     }
 
     public IEnumerator ExplosionInProgress(Vector3 position, float radius, float damageAmount, float force, ExplosiveCellGroup explosiveGroup = null)

@@ -11,8 +11,7 @@ public class LaserControlCell : BaseCell
 	public override void OnCapture()
 	{
 		base.OnCapture();
-		// Always applies DamageIncreased; the serialized _typeOnCapture is not read here.
-		Container.Get<Virus>().SetLaserType(LaserType.DamageIncreased, _duration);
+		Container.Get<Virus>().SetLaserType(_typeOnCapture, _duration);
 		Container.Get<ExplosionController>().CreateExplosion(transform.position, GetComponent<CircleCollider2D>().radius);
 		Destroy(gameObject);
 	}

@@ -66,10 +66,10 @@ public class MoveCellGroup : BaseCellGroup
     public override void OnCapture(BaseCell capturedCell)
     {
         // A null cell means an internal trigger (timer or server hp), a real cell means a player
-        // capture; GroupDestroyOrCapture accepts only the latter, every other mode only the
-        // former.
-        if (_activateOn == ActivationType.GroupDestroyOrCapture && capturedCell == null ||
-            _activateOn != ActivationType.GroupDestroyOrCapture && capturedCell != null)
+        // capture; GroupDestroyOrCapture and TimerAfterCapture accept only the latter, every other
+        // mode only the former.
+        bool activatedByCapture = _activateOn == ActivationType.GroupDestroyOrCapture || _activateOn == ActivationType.TimerAfterCapture;
+        if (activatedByCapture && capturedCell == null || !activatedByCapture && capturedCell != null)
         {
             return;
         }

@@ -41,10 +41,10 @@ public class RocketCellGroup : BaseCellGroup
     
     public override void OnCapture(BaseCell capturedCell)
     {
-        // A null cell means a timer or server-hp trigger; GroupDestroyOrCapture reacts only to
-        // real captured cells, other modes only to null.
-        if (_activateOn == ActivationType.GroupDestroyOrCapture && capturedCell == null ||
-            _activateOn != ActivationType.GroupDestroyOrCapture && capturedCell != null)
+        // A null cell means a timer or server-hp trigger; GroupDestroyOrCapture and
+        // TimerAfterCapture react only to real captured cells, other modes only to null.
+        bool activatedByCapture = _activateOn == ActivationType.GroupDestroyOrCapture || _activateOn == ActivationType.TimerAfterCapture;
+        if (activatedByCapture && capturedCell == null || !activatedByCapture && capturedCell != null)
         {
             return;
         }

@@ -50,7 +50,7 @@ public class MainMenuTests
 	{
 		Play.Start(prefs: "{\"Completed Levels\":\"{\\\"CompletedLevels\\\":[2]}\"}");
 		var buttons = LevelButtons();
-		Assert.Equal(new[] { "1", "2", "3" }, buttons.Select(b => b.GetComponentInChildren<Text>().text));
+		Assert.Equal(new[] { "1", "2", "3", "4", "5", "6" }, buttons.Select(b => b.GetComponentInChildren<Text>().text));
 		Assert.All(buttons, b => Assert.True(b.interactable));
 		Assert.Equal("Passed Level", buttons[1].GetComponent<Image>().sprite.name);
 		Assert.Equal(Color.black, buttons[1].GetComponentInChildren<Text>().color);
@@ -81,7 +81,7 @@ public class MainMenuTests
 		});
 
 		Play.Start(release: true, prefs: "{\"Completed Levels\":\"{\\\"CompletedLevels\\\":[1]}\"}");
-		Assert.Equal(new[] { true, true, false }, LevelButtons().Select(b => b.interactable));
+		Assert.Equal(new[] { true, true, false, false, false, false }, LevelButtons().Select(b => b.interactable));
 	}
 
 	[Fact]
@@ -93,7 +93,7 @@ public class MainMenuTests
 		Host.LoadScene("_Main Menu");
 		Play.Frames();
 		data.LevelsData.RemoveAt(0);
-		Assert.Equal(new[] { "1", "2", "3" }, LevelButtons().Select(b => b.GetComponentInChildren<Text>().text));
+		Assert.Equal(new[] { "1", "2", "3", "4", "5", "6" }, LevelButtons().Select(b => b.GetComponentInChildren<Text>().text));
 	}
 
 	[Fact]

@@ -207,7 +207,7 @@ public class LevelEndTests
 	private static int Starts() => Play.Log.Count(l => l == "FB event: Level Started {Level: 3}");
 
 	[Fact]
-	public void CapturingTheServersToWinSavesTheLevelAndNextLoadsTheFollowingOne()
+	public void CapturingTheServersToWinSavesTheLevelAndNextLoadsTheNextOne()
 	{
 		Play.Level("Level 3");
 		Play.Hold(3, 7, 0.8f);
@@ -224,7 +224,7 @@ public class LevelEndTests
 		Play.Click("Next");
 		Assert.Contains("FB event: Level Finished {Level: 3, Attempts: 1, Success: True}", Play.Log);
 		Play.Wait(1.1f);
-		Assert.Equal("Level 1", SceneManager.GetActiveScene().name);
+		Assert.Equal("Level 4", SceneManager.GetActiveScene().name);
 	}
 
 	[Fact]

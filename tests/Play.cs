@@ -98,7 +98,8 @@ public static class Play
 	public static bool Looping(SoundName sound) => Container.Get<AudioController>().GetComponents<AudioSource>()
 		.Any(s => s.loop && s.isPlaying && s.clip.name == sound.ToString());
 
-	public static void Near(Vector2 expected, Vector3 actual) => Assert.True(Vector2.Distance(expected, actual) < 0.01f, $"Expected {expected}, got {actual}");
+	public static void Near(Vector2 expected, Vector3 actual, float tolerance = 0.01f) =>
+		Assert.True(Vector2.Distance(expected, actual) < tolerance, $"Expected {expected}, got {actual}");
 
 	public static void NoErrors() => Assert.DoesNotContain(Log, l => l.StartsWith("Error") || l.StartsWith("Exception"));
 }
