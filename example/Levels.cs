@@ -17,6 +17,7 @@ public static class Levels
 			case "Level 1":
 				var server = Server("Server 1", new Vector2(0, 12), DataCells("Server 1 Cells", new Vector2(-2, 8), new Vector2(0, 8), new Vector2(2, 8)));
 				Initial(new Vector2(0, 0), server.transform);
+				Make<Rotator>("Server Ring", server.transform);
 				break;
 			case "Level 2":
 				var first = Server("Server 1", new Vector2(0, 12), DataCells("Server 1 Cells", new Vector2(-2, 8), new Vector2(0, 8), new Vector2(2, 8)));
@@ -28,6 +29,17 @@ public static class Levels
 				var third = Server("Server 1", new Vector2(6, 11), DataCells("Server 1 Cells", new Vector2(3, 7), new Vector2(5, 8.5f)));
 				Initial(new Vector2(0, 0), third.transform);
 				Mirror(new Vector2(4.5f, 4));
+				break;
+			case "_Dev Scene":
+				var far = Server("Server 2", new Vector2(0, 24), DataCells("Server 2 Cells", new Vector2(0, 20)));
+				var near = Server("Server 1", new Vector2(0, 12), DataCells("Server 1 Cells", new Vector2(-2, 8), new Vector2(2, 8)));
+				Set(near, "_objectToAim", far.transform);
+				Initial(Vector2.zero, near.transform);
+				var spawn = Make<TestRoundSpawn>("Test Round Spawn");
+				spawn.Prefab = Host.Prefab(() => Make("Marker"));
+				spawn.Server1 = near.transform;
+				spawn.Server2 = far.transform;
+				Make<DevTestUtility>("Dev Test Utility").obj = Make("Dev Object");
 				break;
 			case "Level 4":
 				Initial(Vector2.zero, Server("Server 1", new Vector2(0, 14), FirewallsAndRockets()).transform);
@@ -79,11 +91,11 @@ public static class Levels
 	private static Transform Explosives()
 	{
 		var cells = Make("Server 1 Cells").transform;
-		Set(Cell<ExplosiveCell>("Explosive Cell", At(150, 8), cells), "_damage", 10f);
+		Set(Explosive("Explosive Cell", At(150, 8), cells), "_damage", 10f);
 		Cell<DataCell>("Blast Neighbour", At(150, 9.4f), cells);
 		Cell<DataCell>("Immune Cell", At(150, 8) + new Vector2(-0.7f, -1.21f), cells).IsImmuneToExplosions = true;
 		var chain = Group<ExplosiveCellGroup>("Explosive Chain", cells, CellGroupType.AllCellsEqual);
-		for (int i = 0; i < 5; i++) Cell<ExplosiveCell>("Chain Cell " + (i + 1), At(110 - 10 * i, 8), chain.transform);
+		for (int i = 0; i < 5; i++) Explosive("Chain Cell " + (i + 1), At(110 - 10 * i, 8), chain.transform);
 		chain.AffectMainCell = true;
 		chain.MainCells.Add(Cell<BarrierCell>("Chain Main Barrier", new Vector2(1.5f, 10.5f), cells));
 		Cell<DataCell>("Chain Neighbour", new Vector2(0, 9.3f), cells);
@@ -92,6 +104,14 @@ public static class Levels
 		Set(control, "_typeOnCapture", LaserType.DamageIncreased);
 		Set(control, "_duration", 3);
 		return cells;
+	}
+
+	private static ExplosiveCell Explosive(string name, Vector2 position, Transform parent)
+	{
+		var cell = Cell<ExplosiveCell>(name, position, parent);
+		cell.Type = CellType.Explosive;
+		Make<ParticleSystem>("Particles", cell.transform);
+		return cell;
 	}
 
 	/// <summary>A cell moving between two waypoints and two turning about a centre.</summary>

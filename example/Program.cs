@@ -13,6 +13,7 @@ using UnityEngine.UI;
 public static class Program
 {
 	private static readonly List<string> Log = new List<string>();
+	private static readonly Dictionary<AudioSource, int> Heard = new Dictionary<AudioSource, int>();
 
 	public static void Main(string[] args)
 	{
@@ -75,8 +76,22 @@ public static class Program
 		if (menu != null) PrintMenu();
 		else PrintLevel();
 		foreach (var label in GUI.Labels) Console.WriteLine($"  fps label: {label}");
+		PrintSounds();
 		foreach (var entry in Log) Console.WriteLine($"  log: {entry}");
 		Log.Clear();
+	}
+
+	/// <summary>The sounds played since the last command; the AudioSource stand-in remembers them.</summary>
+	private static void PrintSounds()
+	{
+		var sounds = new List<string>();
+		foreach (var source in Container.Get<AudioController>().GetComponents<AudioSource>())
+		{
+			Heard.TryGetValue(source, out int heard);
+			sounds.AddRange(source.Played.Skip(heard).Select(p => p.Clip.name + (source.loop ? " (loop)" : "")));
+			Heard[source] = source.Played.Count;
+		}
+		if (sounds.Count > 0) Console.WriteLine("  sounds: " + string.Join(", ", sounds));
 	}
 
 	private static void PrintMenu()

@@ -147,7 +147,8 @@ public class TutorialController : MonoBehaviour, IController
         
         _currentStage = Stages.Find(stage =>
             stage.LevelNumber == Container.Get<LevelController>().CurrentLevelData.LevelNumber);
-        if (_currentStage == null)
+        // A stage saved to "Passed Stages List" is not shown again.
+        if (_currentStage == null || _passedStages.LevelNumbers.Contains(_currentStage.LevelNumber))
         {
             return;
         }

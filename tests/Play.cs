@@ -93,7 +93,7 @@ public static class Play
 	}
 
 	public static List<string> Played(string sound) => Container.Get<AudioController>().GetComponents<AudioSource>()
-		.SelectMany(s => s.Played).Select(c => c.name).Where(n => n == sound).ToList();
+		.SelectMany(s => s.Played).Select(p => p.Clip.name).Where(n => n == sound).ToList();
 
 	public static bool Looping(SoundName sound) => Container.Get<AudioController>().GetComponents<AudioSource>()
 		.Any(s => s.loop && s.isPlaying && s.clip.name == sound.ToString());

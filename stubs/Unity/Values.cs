@@ -58,10 +58,10 @@ namespace UnityEngine
 		public float volume = 1;
 		public bool loop;
 		public bool isPlaying { get; private set; }
-		/// <summary>Every clip this source has played, one shots and Play alike.</summary>
-		public readonly List<AudioClip> Played = new List<AudioClip>();
-		public void PlayOneShot(AudioClip clip, float volumeScale = 1) => Played.Add(clip);
-		public void Play() { isPlaying = true; Played.Add(clip); }
+		/// <summary>Every clip this source has played, one shots and Play alike, with its volume.</summary>
+		public readonly List<(AudioClip Clip, float Volume)> Played = new List<(AudioClip, float)>();
+		public void PlayOneShot(AudioClip clip, float volumeScale = 1) => Played.Add((clip, volumeScale));
+		public void Play() { isPlaying = true; Played.Add((clip, volume)); }
 		public void Stop() => isPlaying = false;
 	}
 
