@@ -20,9 +20,14 @@ namespace UnityEngine
 		internal static event Action Tick = () => { };
 		private static readonly Dictionary<(Type, string), MethodInfo> Methods = new Dictionary<(Type, string), MethodInfo>();
 
+		/// <summary>A new player: the old objects are gone without messages, as with a closed program.</summary>
 		internal static void Reset()
 		{
-			foreach (var g in Objects.ToList()) DestroyNow(g);
+			foreach (var g in Objects)
+			{
+				g._destroyed = true;
+				g._components.ForEach(c => c._destroyed = true);
+			}
 			Objects.Clear();
 			ToDestroy.Clear();
 			Routines.Clear();
