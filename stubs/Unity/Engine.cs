@@ -108,7 +108,7 @@ namespace UnityEngine
 			g._keep = true;
 		}
 
-		internal static T Instantiate<T>(T original, Transform parent, (Vector3 position, Quaternion rotation)? place, bool inWorldSpace) where T : Object
+		internal static T Instantiate<T>(T original, Transform parent, (Vector3 position, Quaternion rotation)? place) where T : Object
 		{
 			var source = original is Component c ? c.gameObject : (GameObject)(Object)original;
 			var map = new Dictionary<object, object>();

@@ -22,10 +22,10 @@ namespace UnityEngine
 		public static void Destroy(Object obj) => Engine.Destroy(obj);
 		public static void DontDestroyOnLoad(Object target) => Engine.DontDestroyOnLoad(target);
 
-		public static T Instantiate<T>(T original) where T : Object => Engine.Instantiate(original, null, null, false);
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => Engine.Instantiate(original, parent, null, false);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Engine.Instantiate(original, null, (position, rotation), true);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Engine.Instantiate(original, parent, (position, rotation), true);
+		public static T Instantiate<T>(T original) where T : Object => Engine.Instantiate(original, null, null);
+		public static T Instantiate<T>(T original, Transform parent) where T : Object => Engine.Instantiate(original, parent, null);
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Engine.Instantiate(original, null, (position, rotation));
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Engine.Instantiate(original, parent, (position, rotation));
 
 		public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 		public static T[] FindObjectsOfType<T>() where T : Object =>
@@ -127,7 +127,7 @@ namespace UnityEngine
 		public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
 	}
 
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal Transform _parent;
 		internal readonly List<Transform> _children = new List<Transform>();
@@ -138,7 +138,6 @@ namespace UnityEngine
 		public Transform parent { get => _parent; set => SetParent(value); }
 		public int childCount => _children.Count;
 		public Transform GetChild(int index) => _children[index];
-		public IEnumerator GetEnumerator() => _children.ToList().GetEnumerator();
 
 		public void SetParent(Transform newParent, bool worldPositionStays = true)
 		{
