@@ -34,7 +34,7 @@ namespace UnityEngine
 			PendingScene = null;
 		}
 
-		internal static IEnumerable<GameObject> Live() => Objects.Where(g => !g._destroyed).ToList();
+		internal static IEnumerable<GameObject> Live() => Objects.ToList();
 
 		internal static void Register(GameObject g)
 		{

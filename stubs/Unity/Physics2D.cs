@@ -37,7 +37,7 @@ namespace UnityEngine
 	{
 		public bool isTrigger;
 		internal Vector2 Center => transform.position;
-		internal bool Live => enabled && !_destroyed && gameObject.activeInHierarchy && !gameObject._isAsset;
+		internal bool Live => enabled && gameObject.activeInHierarchy;
 		/// <summary>The nearest point of the shape to p (p itself when inside).</summary>
 		internal abstract Vector2 Closest(Vector2 p);
 		internal abstract float Raycast(Vector2 origin, Vector2 direction, out Vector2 normal);
@@ -180,8 +180,8 @@ namespace UnityEngine
 
 		private static void Send((Collider2D a, Collider2D b) pair, string message)
 		{
-			if (pair.a.Live || pair.a.gameObject.activeInHierarchy) Engine.SendToObject(pair.a.gameObject, message, pair.b);
-			if (pair.b.Live || pair.b.gameObject.activeInHierarchy) Engine.SendToObject(pair.b.gameObject, message, pair.a);
+			if (pair.a.gameObject.activeInHierarchy) Engine.SendToObject(pair.a.gameObject, message, pair.b);
+			if (pair.b.gameObject.activeInHierarchy) Engine.SendToObject(pair.b.gameObject, message, pair.a);
 		}
 	}
 }
