@@ -77,6 +77,8 @@ public class ControllersContainer : MonoBehaviour {
 		{
 			if (_noInitializeScenes.Contains(scene.name))
 			{
+				// A finished level leaves time frozen; the menu runs at normal speed.
+				Time.timeScale = 1;
 				DisableControllers();
 				return;
 			}

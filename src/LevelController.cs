@@ -62,7 +62,8 @@ public class LevelController : MonoBehaviour, IController {
             // Escape does nothing on the main menu.
             if (SceneLoader.GetActiveSceneName() != "_Main Menu") {
                 Container.Get<LevelController>().DisableAllMissiles();
-                LoadMainMenu();
+                // Goes through the Menu button so the revive countdown and the end panel end too.
+                Container.Get<LevelUIController>().LoadMainMenu();
             }
         });
 
@@ -136,7 +137,7 @@ public class LevelController : MonoBehaviour, IController {
             Container.Get<TutorialController>().FinishTutorialStage();
         }
 
-        // Setting timeScale to 0 freezes scaled-time gameplay until the next LoadLevelData.
+        // Setting timeScale to 0 freezes scaled-time gameplay until the next LoadLevelData or menu load.
         Time.timeScale = 0;
         IsLevelActive = false;
         _isLastLevelSucceeded = isSuccess;

@@ -289,7 +289,7 @@ public class LevelEndTests
 	}
 
 	[Fact]
-	public void MenuAndEscapeGoBackToTheMenuWhichShowsTheCompletedLevel()
+	public void MenuAfterAWinShowsTheCompletedLevelAndRunsAtNormalSpeed()
 	{
 		Play.Level("Level 3");
 		Object.FindObjectOfType<ServerCell>().OnCapture();
@@ -301,11 +301,26 @@ public class LevelEndTests
 		Assert.Equal("Passed Level", Object.FindObjectOfType<ScrollRect>().content.GetComponentsInChildren<Image>()[2].sprite.name);
 		Play.Wait(1.1f);
 		Assert.Equal(0, Play.Find<Image>("Fade Image").color.a);
+		Assert.Equal(1, Time.timeScale);
+		Play.Click("Play");
+		Play.Click("3");
+		Assert.Equal(2, Play.Played("ButtonUI").Count);
+	}
 
+	[Fact]
+	public void EscapeFromALostLevelEndsTheReviveCountdownAndGoesToTheMenu()
+	{
 		Play.Level("Level 2");
+		Lose();
 		Play.Key(KeyCode.Escape);
 		Assert.Contains("FB event: Level Finished {Level: 2, Attempts: 1, Success: False}", Play.Log);
+		Assert.False(Play.Find("End Game Panel").activeSelf);
+		Assert.False(Play.Looping(SoundName.ReviveTimer));
 		Play.Wait(1.1f);
 		Assert.Equal("_Main Menu", SceneManager.GetActiveScene().name);
+		Host.LoadScene("Level 3");
+		Play.Wait(6);
+		Assert.Empty(Play.Played("GameOver"));
+		Assert.Equal(1, Starts());
 	}
 }
