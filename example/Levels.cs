@@ -20,8 +20,10 @@ public static class Levels
 				Make<Rotator>("Server Ring", server.transform);
 				break;
 			case "Level 2":
-				var first = Server("Server 1", new Vector2(0, 12), DataCells("Server 1 Cells", new Vector2(-2, 8), new Vector2(0, 8), new Vector2(2, 8)));
-				var second = Server("Server 2", new Vector2(0, 24), DataCells("Server 2 Cells", new Vector2(-2, 20), new Vector2(0, 20), new Vector2(2, 20)));
+				var firstCells = DataCells("Server 1 Cells", new Vector2(-2, 8), new Vector2(0, 8), new Vector2(2, 8));
+				Cell<BarrierCell>("Barrier", new Vector2(4, 9), firstCells);
+				var first = Server("Server 1", new Vector2(0, 12), firstCells);
+				var second = Server("Server 2", new Vector2(6, 24), DataCells("Server 2 Cells", new Vector2(-2, 20), new Vector2(0, 20), new Vector2(2, 20)));
 				Set(first, "_objectToAim", second.transform);
 				Initial(new Vector2(0, 0), first.transform);
 				break;

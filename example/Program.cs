@@ -7,7 +7,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 /// <summary>
-/// The start: runs the game from '_Main Menu' (or --scene NAME; --release for a release build) and
+/// The start: runs the game from '_Main Menu' (or --scene NAME; --release for a release build;
+/// --constant-laser and --tap-to-move for those LevelController settings) and
 /// turns typed commands into the pointer, keys and UI clicks, printing what the screen shows.
 /// </summary>
 public static class Program
@@ -19,7 +20,8 @@ public static class Program
 	{
 		int sceneArg = Array.IndexOf(args, "--scene");
 		Debug.Logged += (kind, message) => Log.Add(kind == "Log" ? message : kind + ": " + message);
-		GameWorld.Start(sceneArg >= 0 ? args[sceneArg + 1] : "_Main Menu", args.Contains("--release"));
+		GameWorld.Start(sceneArg >= 0 ? args[sceneArg + 1] : "_Main Menu", args.Contains("--release"),
+			constantLaser: args.Contains("--constant-laser"), tapToMove: args.Contains("--tap-to-move"));
 		Host.Step();
 		Print("start");
 		string line;
@@ -123,13 +125,16 @@ public static class Program
 			Console.WriteLine("  laser: " + string.Join(" -> ", points.Select(P)));
 		}
 		foreach (var cell in UnityEngine.Object.FindObjectsOfType<BaseCell>().Where(c => !(c is InitialCell)))
-			Console.WriteLine($"  {cell.GetType().Name} '{cell.name}' at {P(cell.transform.position)}: health {cell.Health:0.#}/{cell.MaxHealth:0.#}{(cell.IsCaptured ? ", captured" : "")}");
+			Console.WriteLine($"  {cell.GetType().Name} '{cell.name}' at {P(cell.transform.position)}: health {cell.Health:0.#}/{cell.MaxHealth:0.#}{(cell.IsCaptured ? ", captured" : "")}"
+				+ (cell.GetComponent<Animator>()?.Triggers.Contains("Appear") == true ? ", glowing" : ""));
+		foreach (var connection in UnityEngine.Object.FindObjectsOfType<CellConnectionBase>())
+			Console.WriteLine($"  {connection.GetType().Name} links '{string.Join("' and '", connection.ConnectedCells.Select(c => c.name))}'");
 		foreach (var server in UnityEngine.Object.FindObjectsOfType<ServerCell>().Where(s => s.HpText != null && s.HpText.enabled))
 			Console.WriteLine($"  HP label of '{server.name}': \"{server.HpText.text}\" turned {Mathf.RoundToInt(server.HpText.transform.eulerAngles.z) % 360}°");
 		var end = UnityEngine.Object.FindObjectsOfType<Text>().FirstOrDefault(t => t.name == "End Game Text");
 		if (end != null)
 		{
-			var buttons = UnityEngine.Object.FindObjectsOfType<Button>().Where(b => b.transform.parent == end.transform.parent).Select(b => b.name);
+			var buttons = end.transform.parent.GetComponentsInChildren<Button>().Select(b => b.name);
 			var timer = UnityEngine.Object.FindObjectsOfType<Image>().FirstOrDefault(i => i.name == "Revive Timer");
 			Console.WriteLine($"  end panel: \"{end.text}\" [{string.Join("] [", buttons)}]" + (timer != null ? $" revive timer {timer.fillAmount:0.##}" : ""));
 		}

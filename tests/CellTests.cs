@@ -62,19 +62,23 @@ public class FirewallAndRocketTests
 
 		group.ResumeAttack();
 		group.PauseAttack();
-		var path = Levels.At(30, 9) / 2;
-		Play.Press(path.x, path.y);
-		Play.Wait(2.5f);
-		Play.Release();
+		Play.Wait(1);
+		var rocket = Container.Get<PoolController>().GetPool<RocketCell>().First(r => r.IsActive).transform.position;
+		Play.Hold(rocket.x, rocket.y, 0.3f);
+		Play.Wait(2);
 		Assert.Equal(90, virus.CurrentHealth);
 		Assert.Equal(0, Active<RocketCell>());
 
+		// A server that does not win keeps time running, so launches after its capture would show.
+		var launcher = Play.Cell<RocketLauncherCell>("Rocket Launcher");
+		Set(launcher, "_rocketLaunchRate", 10);
 		group.ResumeAttack();
-		int launches = Play.Played("RocketCellLaunch").Count;
-		Object.FindObjectOfType<ServerCell>().OnCapture();
-		Play.Wait(1.5f);
-		Assert.Null(Play.Cell<RocketLauncherCell>("Rocket Launcher"));
-		Assert.Equal(launches, Play.Played("RocketCellLaunch").Count);
+		var server = Object.FindObjectOfType<ServerCell>();
+		Set(server, "_countAsWinPoint", false);
+		server.OnCapture();
+		Play.Wait(0.5f);
+		Assert.True(launcher == null);
+		Assert.Equal(0, Active<RocketCell>());
 	}
 
 	[Fact]

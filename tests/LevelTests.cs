@@ -157,7 +157,8 @@ public class ServerCaptureTests
 		Assert.NotEqual(new Vector2(0, 20), (Vector2)Play.Cell<DataCell>("Data Cell 2").transform.position);
 		Play.Wait(3);
 		Play.Near(new Vector2(0, 20), Play.Cell<DataCell>("Data Cell 2").transform.position);
-		Play.Near(new Vector2(0, 18.35f), Camera.main.transform.position);
+		Play.Near(new Vector2(0, 12) + new Vector2(6, 12).normalized * 6.35f, Camera.main.transform.position);
+		Assert.Equal(0, Mathf.DeltaAngle(Mathf.Atan2(12, 6) * Mathf.Rad2Deg - 90, Camera.main.transform.eulerAngles.z), 2);
 		Assert.True(GameWorld.Get<bool>(Container.Get<Virus>(), "_isLaserEnabled"));
 		Assert.Equal("3", Play.Cell<ServerCell>("Server 2").HpText.text);
 	}
@@ -182,6 +183,7 @@ public class ServerCaptureTests
 		Assert.True(GameWorld.Get<bool>(Container.Get<Virus>(), "_isLaserEnabled"));
 		Play.Wait(2);
 		Assert.Equal(3, Object.FindObjectsOfType<DataCell>().Length);
+		Assert.Null(Play.Cell<BarrierCell>("Barrier"));
 	}
 
 	[Fact]
