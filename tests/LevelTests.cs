@@ -27,10 +27,9 @@ public class LevelStartTests
 		var server = Object.FindObjectOfType<ServerCell>();
 		Vector2 toServer = server.transform.position;
 		Play.Near(toServer.normalized * 6.35f, Camera.main.transform.position);
-		float facing = Mathf.Atan2(toServer.y, toServer.x) * Mathf.Rad2Deg - 90;
-		Assert.Equal(0, Mathf.DeltaAngle(facing, Camera.main.transform.eulerAngles.z), 2);
+		Play.Facing(toServer, Camera.main.transform.eulerAngles.z);
 		Assert.Equal("2", server.HpText.text);
-		Assert.Equal(0, Mathf.DeltaAngle(facing, server.HpText.rectTransform.eulerAngles.z), 2);
+		Play.Facing(toServer, server.HpText.rectTransform.eulerAngles.z);
 		Assert.Equal(Color.white, Camera.main.backgroundColor);
 		Assert.Same(Get<List<NewColorSettings.ColorSettings>>(Container.Get<LevelController>(), "_colorPresets")[0].VirusColor, Play.Laser.colorGradient);
 		Assert.False(Container.Get<LevelController>().IsLevelActive);
@@ -75,8 +74,7 @@ public class LaserTests
 		Play.Press(3, 7);
 		Assert.True(Play.Laser.enabled);
 		Assert.Equal(0.5f, Vector2.Distance(Play.Laser.Positions.Last(), new Vector2(3, 7)), 2);
-		float facing = Mathf.Atan2(7, 3) * Mathf.Rad2Deg - 90;
-		Assert.Equal(0, Mathf.DeltaAngle(facing, Container.Get<Virus>().transform.eulerAngles.z), 2);
+		Play.Facing(new Vector2(3, 7), Container.Get<Virus>().transform.eulerAngles.z);
 		Assert.True(Vector2.Distance(Container.Get<Virus>().LaserDamageZonePosition, new Vector2(3, 7)) < 0.5f);
 		Assert.Single(Play.Played("LaserStart"));
 		Assert.True(Play.Looping(SoundName.LaserMoving));
@@ -158,7 +156,7 @@ public class ServerCaptureTests
 		Play.Wait(3);
 		Play.Near(new Vector2(0, 20), Play.Cell<DataCell>("Data Cell 2").transform.position);
 		Play.Near(new Vector2(0, 12) + new Vector2(6, 12).normalized * 6.35f, Camera.main.transform.position);
-		Assert.Equal(0, Mathf.DeltaAngle(Mathf.Atan2(12, 6) * Mathf.Rad2Deg - 90, Camera.main.transform.eulerAngles.z), 2);
+		Play.Facing(new Vector2(6, 12), Camera.main.transform.eulerAngles.z);
 		Assert.True(GameWorld.Get<bool>(Container.Get<Virus>(), "_isLaserEnabled"));
 		Assert.Equal("3", Play.Cell<ServerCell>("Server 2").HpText.text);
 	}

@@ -144,7 +144,7 @@ public class CameraTests
 		Play.Wait(1.1f);
 		Assert.True(arrived);
 		Play.Near(new Vector2(16.35f, 0), Camera.main.transform.position);
-		Assert.Equal(0, Mathf.DeltaAngle(-90, Camera.main.transform.eulerAngles.z), 2);
+		Play.Facing(new Vector2(1, 0), Camera.main.transform.eulerAngles.z);
 		virus.position = new Vector3(10, -5);
 		camera.OnVirusTransfer(null, null, false, true);
 		Play.Near(new Vector2(16.35f, -5), Camera.main.transform.position);

@@ -101,5 +101,9 @@ public static class Play
 	public static void Near(Vector2 expected, Vector3 actual, float tolerance = 0.01f) =>
 		Assert.True(Vector2.Distance(expected, actual) < tolerance, $"Expected {expected}, got {actual}");
 
+	/// <summary>The z angle turns an object's up toward the direction.</summary>
+	public static void Facing(Vector2 direction, float z) =>
+		Assert.Equal(0, Mathf.DeltaAngle(Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg - 90, z), 2);
+
 	public static void NoErrors() => Assert.DoesNotContain(Log, l => l.StartsWith("Error") || l.StartsWith("Exception"));
 }
