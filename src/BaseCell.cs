@@ -205,7 +205,7 @@ public abstract class BaseCell : MonoBehaviour, ICell
 
         this.OnTriggerEnter2DAsObservable().Subscribe(col =>
         {
-            if (col.tag == "Laser" && Container.Get<Virus>().UseVirusMissiles)
+            if (col.tag == "Laser" && !IsImmuneToLaser && Container.Get<Virus>().UseVirusMissiles)
             {
                 OnTakeDamage(Container.Get<Virus>().CurrentDamage);
             }
@@ -214,7 +214,7 @@ public abstract class BaseCell : MonoBehaviour, ICell
         this.OnTriggerStay2DAsObservable().Subscribe(col =>
         {
             // _isUnderLaser keeps the stay event from starting a second damage routine each frame.
-            if (col.tag == "Laser" && !_isUnderLaser && !IsCaptured)
+            if (col.tag == "Laser" && !_isUnderLaser && !IsCaptured && !IsImmuneToLaser)
             {
                 _isUnderLaser = true;
                 Container.Get<AudioController>().PlayLoopSound(SoundName.LaserDealDamage);

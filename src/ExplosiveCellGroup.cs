@@ -44,11 +44,11 @@ public class ExplosiveCellGroup : BaseCellGroup
         int indexLeft = 0;
         int indexRight = 0;
 
-        // IndexOf gives -1 for a cell not in CellsGroup, such as a main cell, and indexing with it
-        // throws.
+        // IndexOf gives -1 for a cell not in CellsGroup, such as a main cell: no chain, only the
+        // main cells below.
         int capturedCellIndex = CellsGroup.IndexOf(capturedCell);
 
-        CreateExplosionAndDestroyCell(CellsGroup[capturedCellIndex]);
+        if (capturedCellIndex != -1) CreateExplosionAndDestroyCell(CellsGroup[capturedCellIndex]);
 
         indexRight = indexLeft = capturedCellIndex;
 

@@ -107,8 +107,12 @@ public class LevelController : MonoBehaviour, IController {
             return;
         } else {
             CurrentLevelData = _levelDataList.LevelsData.Find(level => level.LevelName == levelName);
-            // A level missing from the list only logs a warning and leaves CurrentLevelData null.
-            if (CurrentLevelData == null) Debug.LogWarning("Level " + levelName + " doesn't exist in Levels Data file. Check Assets/Resources/Levels Data.");
+            // A level missing from the list logs a warning and gets placeholder data, as the dev scene does.
+            if (CurrentLevelData == null) {
+                Debug.LogWarning("Level " + levelName + " doesn't exist in Levels Data file. Check Assets/Resources/Levels Data.");
+                CurrentLevelData = new LevelData(levelName, null, -1, 10);
+                return;
+            }
         }
         AnalyticsManager.LevelStarted(CurrentLevelData.LevelNumber);
     }

@@ -64,6 +64,7 @@ public class RocketCellGroup : BaseCellGroup
             {
                 foreach (var launcher in _rocketLaunchers)
                 {
+                    if (launcher == null) continue;
                     launcher.StartAttack();
                 }
             });

@@ -8,7 +8,7 @@ public class ServerDamageEffect : MonoBehaviour, IPoolable
     private SpriteRenderer _spriteRenderer;
     public bool IsActive { get; set; }
 
-    private void Start()
+    private void Awake()
     {
         _spriteRenderer = GetComponent<SpriteRenderer>();
     }
@@ -20,10 +20,10 @@ public class ServerDamageEffect : MonoBehaviour, IPoolable
     public void ShowEffect(Sprite sprite, Vector2 initialPos, Vector2 targetPos, Vector2 scale)
     {
         IsActive = true;
+        gameObject.SetActive(true);
         _spriteRenderer.sprite = sprite;
         transform.position = initialPos;
         transform.localScale = scale;
-        gameObject.SetActive(true);
 
         DOTween.Sequence().Append(transform.DOScale(scale * 1.5f, 0.2f))
                           .Append(transform.DOScale(scale, 0.2f));

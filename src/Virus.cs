@@ -36,6 +36,7 @@ public class Virus : MonoBehaviour, IController
     private IDisposable _enableLaserOnce;
 
     private IDisposable _laserTypeTimer;
+    private readonly CompositeDisposable _laserInputs = new CompositeDisposable();
     public Type ControllerType => typeof(Virus);
 
     public void Initialize()
@@ -82,14 +83,14 @@ public class Virus : MonoBehaviour, IController
 
     private void InitLaser()
     {
+        // The last level's input subscriptions go, so they never pile up over loads.
+        _laserInputs.Clear();
         // In constant mode the first tap turns the laser on for good and it then follows the last
         // held position every frame.
         if (Container.Get<LevelController>().IsLaserConstant)
         {
             _isLaserEnabled = false;
             LaserCanBeEnabled = true;
-            // These subscriptions are added on every level load and are never disposed, so they
-            // pile up.
             this.UpdateAsObservable().Where(_ => Input.GetMouseButtonDown(0)).Subscribe(
                 x =>
                 {
@@ -98,13 +99,13 @@ public class Virus : MonoBehaviour, IController
                         LaserCanBeEnabled = false;
                         _isLaserEnabled = true;
                     }
-                });
+                }).AddTo(_laserInputs);
             
             this.UpdateAsObservable().Where(_ => Input.GetMouseButton(0)).Subscribe(
                 x =>
                 {
                     lastTapPosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-                });
+                }).AddTo(_laserInputs);
             
             this.UpdateAsObservable().Subscribe(x =>
             {
@@ -117,7 +118,7 @@ public class Virus : MonoBehaviour, IController
                 // angle.
                 transform.rotation = Quaternion.Euler(0,0, angle - 90);
                 _laserController.CastRay(lastTapPosition);
-            });
+            }).AddTo(_laserInputs);
             
             return;
         }
@@ -137,7 +138,7 @@ public class Virus : MonoBehaviour, IController
                 _laserInitialSparks.SetActive(true);
                 Container.Get<AudioController>().PlaySound(SoundName.LaserStart);
                 Container.Get<AudioController>().PlayLoopSound(SoundName.LaserMoving);
-            });
+            }).AddTo(_laserInputs);
 
         this.UpdateAsObservable().Where(_ =>
             Input.GetMouseButton(0) && 
@@ -153,7 +154,7 @@ public class Virus : MonoBehaviour, IController
                 var angle = Mathf.Rad2Deg * Mathf.Atan2(pos.y - transform.position.y, pos.x - transform.position.x);
                 transform.rotation = Quaternion.Euler(0,0, angle - 90);
                 _laserController.CastRay(pos);
-            });
+            }).AddTo(_laserInputs);
 
         this.UpdateAsObservable().Where(_ =>
             Input.GetMouseButtonUp(0) && 
@@ -167,7 +168,7 @@ public class Virus : MonoBehaviour, IController
                 {
                     _virusMissilesController.DisableMissileLauncher();
                 }
-            });
+            }).AddTo(_laserInputs);
     }
 
     public void DecreaseHealth(float amount)

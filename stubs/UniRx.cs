@@ -52,6 +52,18 @@ namespace UniRx
 		}
 	}
 
+	/// <summary>Holds subscriptions; Clear disposes them all.</summary>
+	public sealed class CompositeDisposable
+	{
+		private readonly List<IDisposable> _items = new List<IDisposable>();
+		public void Add(IDisposable item) => _items.Add(item);
+		public void Clear()
+		{
+			_items.ForEach(item => item.Dispose());
+			_items.Clear();
+		}
+	}
+
 	/// <summary>Work looked at once a frame, after Update; a task that returns false is done.</summary>
 	internal static class FrameClock
 	{
@@ -121,6 +133,12 @@ namespace UniRx
 			new AnonymousObservable<T>(observer => source.Subscribe(new Observer<T>(x => { if (predicate(x)) observer.OnNext(x); }, observer.OnCompleted)));
 
 		public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) => source.Subscribe(new Observer<T>(onNext));
+
+		public static T AddTo<T>(this T disposable, CompositeDisposable container) where T : IDisposable
+		{
+			container.Add(disposable);
+			return disposable;
+		}
 
 		/// <summary>Gives the current value, then each change, looked at once a frame while source lives.</summary>
 		public static IObservable<TProperty> ObserveEveryValueChanged<TSource, TProperty>(this TSource source, Func<TSource, TProperty> property) where TSource : class =>

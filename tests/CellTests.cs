@@ -94,6 +94,7 @@ public class FirewallAndRocketTests
 			Set(group, "_timer", 1);
 			Set(group, "_server", server);
 			Set(group, "_serverHpPercent", 75);
+			var doomed = Levels.Cell<RocketLauncherCell>("Doomed Launcher", new Vector2(-7, 6), group.transform, 5, "Rocket Launcher Cell");
 			var launcher = Levels.Cell<RocketLauncherCell>("Test Launcher", new Vector2(-6, 6), group.transform, 5, "Rocket Launcher Cell");
 			var data = Levels.Cell<DataCell>("Test Data", new Vector2(-6, 3), group.transform);
 			Play.Frames();
@@ -107,6 +108,7 @@ public class FirewallAndRocketTests
 			server.OnTakeDamage(1);
 			Assert.Equal(type <= ActivationType.Timer || type == ActivationType.ServerDamagePercent, Started());
 			data.OnCapture();
+			doomed.OnCapture();
 			Assert.Equal(type != ActivationType.TimerAfterCapture, Started());
 			Play.Wait(1.1f);
 			Assert.True(Started(), type.ToString());
@@ -151,6 +153,17 @@ public class ExplosionTests
 		Assert.Null(Play.Cell<ExplosiveCell>("Chain Cell 5"));
 		Assert.Null(Play.Cell<BarrierCell>("Chain Main Barrier"));
 		Assert.Equal(5, Play.Cell<ExplosiveCell>("Chain Cell 1").Health);
+
+		var group = Levels.Group<ExplosiveCellGroup>("All Main", null, CellGroupType.OneMainCell);
+		Set(group, "_countChildCellsAsMain", true);
+		group.AffectMainCell = true;
+		group.CellsGroup.Add(Levels.Cell<ExplosiveCell>("Main 1", new Vector2(-6, 20), group.transform));
+		group.CellsGroup.Add(Levels.Cell<ExplosiveCell>("Main 2", new Vector2(-8, 20), group.transform));
+		Play.Frames();
+		Play.Cell<ExplosiveCell>("Main 1").OnCapture();
+		Play.Cell<ExplosiveCell>("Main 2").OnCapture();
+		Play.Frames();
+		Assert.Empty(group.GetComponentsInChildren<ExplosiveCell>());
 	}
 
 	[Fact]

@@ -56,6 +56,8 @@ public class LevelStartTests
 		Host.RegisterScene("Bonus Level", () => Levels.Build("Level 3"));
 		Host.LoadScene("Bonus Level");
 		Assert.Contains("Warning: Level Bonus Level doesn't exist in Levels Data file. Check Assets/Resources/Levels Data.", Play.Log);
+		Assert.Same(Object.FindObjectOfType<InitialCell>(), Container.Get<Virus>().CurrentLocatedCell);
+		Play.NoErrors();
 	}
 }
 
@@ -95,6 +97,10 @@ public class LaserTests
 	public void AShieldedServerTakesNoLaserDamageAndAMirrorBouncesTheLaser()
 	{
 		Play.Level("Level 3");
+		var cell = Play.Cell<DataCell>("Data Cell 1");
+		cell.OnBecameImmuneToLaser();
+		Play.Hold(3, 7, 0.3f);
+		Assert.Equal(5, cell.Health);
 		var server = Object.FindObjectOfType<ServerCell>();
 		Play.Hold(5, 8.5f, 0.8f);
 		Play.Wait(1);
@@ -113,7 +119,7 @@ public class LaserTests
 	[Fact]
 	public void ConstantLaserStaysOnAfterTheFirstTapAndFollowsTheLastHeldPoint()
 	{
-		Play.Start();
+		Play.Start("Level 3");
 		Container.Get<LevelController>().IsLaserConstant = true;
 		Host.LoadScene("Level 3");
 		Play.Wait(3.5f);

@@ -253,8 +253,7 @@ public class SmallPartsTests
 	public void ServerDamageEffectPopsFliesToItsTargetAndGoesBackToItsPool()
 	{
 		Play.Level("Level 3");
-		var effect = Make<ServerDamageEffect>("Effect", null, typeof(SpriteRenderer));
-		Play.Frames();
+		var effect = Inactive(Make("Effect", null, typeof(SpriteRenderer))).AddComponent<ServerDamageEffect>();
 		effect.ShowEffect(new Sprite { name = "Hit" }, new Vector2(0, 0), new Vector2(6, 0), new Vector2(1, 1));
 		Assert.True(effect.IsActive);
 		Play.Wait(0.2f);
