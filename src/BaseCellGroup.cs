@@ -132,14 +132,14 @@ public abstract class BaseCellGroup : MonoBehaviour
     protected void GenerateSingleConnection(BaseCell cellFrom, BaseCell cellTo)
     {
         // Distance uses local positions and becomes the final x scale of the link.
-        var dis = Vector2.Distance(cellFrom.transform.localPosition, cellTo.transform.localPosition);
+        var distance = Vector2.Distance(cellFrom.transform.localPosition, cellTo.transform.localPosition);
 
-        var r = cellTo.transform.position - cellFrom.transform.position;
+        var direction = cellTo.transform.position - cellFrom.transform.position;
         // The direction is turned into cellTo's local space and its z rotation added back, with
         // the group's own z rotation added when the link is rotated.
-        r = cellTo.transform.InverseTransformDirection(r);
+        direction = cellTo.transform.InverseTransformDirection(direction);
 
-        var angle = Mathf.Atan2(r.y, r.x) * Mathf.Rad2Deg + cellTo.transform.localEulerAngles.z;
+        var angle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg + cellTo.transform.localEulerAngles.z;
 
         var centerOfConnectionPosition = (cellTo.transform.position + cellFrom.transform.position) / 2;
 
@@ -149,7 +149,7 @@ public abstract class BaseCellGroup : MonoBehaviour
         connection.GetComponent<CellConnectionBase>().AddConnectedCell(cellFrom);
         connection.GetComponent<CellConnectionBase>().AddConnectedCell(cellTo);
 
-        connection.transform.DOScale(new Vector3(dis, connection.transform.localScale.y, connection.transform.localScale.z), 0.65f);
+        connection.transform.DOScale(new Vector3(distance, connection.transform.localScale.y, connection.transform.localScale.z), 0.65f);
 
         // Reuses an existing hinge on cellTo so repeated links do not add more joints.
         if (cellTo.gameObject.GetComponent<HingeJoint2D>() == null)

@@ -12,7 +12,7 @@ public class Explosion : MonoBehaviour
     [SerializeField]
     private ParticleSystem _explosionWithDamage;
 
-    private PointEffector2D _pointerEffector2D;
+    private PointEffector2D _pointEffector2D;
     private CircleCollider2D _circleCollider2D;
 
     private static readonly Vector3 InitialPos = new Vector3(-100, -200);
@@ -22,7 +22,7 @@ public class Explosion : MonoBehaviour
     
     private void Awake()
     {
-        _pointerEffector2D = GetComponent<PointEffector2D>();
+        _pointEffector2D = GetComponent<PointEffector2D>();
         _circleCollider2D = GetComponent<CircleCollider2D>();
     }
 
@@ -41,7 +41,7 @@ public class Explosion : MonoBehaviour
         _circleCollider2D.radius = radius * RadiusModifier;
 
         // A force of zero falls back to ExplosionForce.
-        _pointerEffector2D.forceMagnitude = (force == 0) ? ExplosionForce : force;
+        _pointEffector2D.forceMagnitude = (force == 0) ? ExplosionForce : force;
 
         if (damageAmount > 0)
         {

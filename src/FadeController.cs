@@ -3,7 +3,6 @@ using DG.Tweening;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityTimer = UniRx.Observable;
 
 public class FadeController : MonoBehaviour, IController {
 	public Canvas FadeCanvas;
@@ -49,7 +48,7 @@ public class FadeController : MonoBehaviour, IController {
 		} else {
 			// delayMs is in milliseconds; 1500 waits 1.5 s before the tween starts.
 			TimeSpan timeSpan = new TimeSpan(0, 0, 0, 0, delayMs);
-			UnityTimer.Timer(timeSpan).Subscribe(x => {
+			Observable.Timer(timeSpan).Subscribe(x => {
 				_fadeImage.DOColor(_enabledColor, _fadeTransitionTime / 1000.0f).OnComplete(() => onEnabled?.Invoke());
 			});
 		}
@@ -63,7 +62,7 @@ public class FadeController : MonoBehaviour, IController {
 		if (!IsEnabled) {
 			// When the fade is already clear, onDisabled still runs, after a fixed 1 s, whatever
 			// delayMs is.
-			UnityTimer.Timer(System.TimeSpan.FromSeconds(1)).Subscribe(x => {
+			Observable.Timer(System.TimeSpan.FromSeconds(1)).Subscribe(x => {
 				onDisabled?.Invoke();
 			});
 			return;
@@ -79,7 +78,7 @@ public class FadeController : MonoBehaviour, IController {
 			});
 		} else {
 			TimeSpan timeSpan = new TimeSpan(0, 0, 0, 0, delayMs);
-			UnityTimer.Timer(timeSpan).Subscribe(x => {
+			Observable.Timer(timeSpan).Subscribe(x => {
 				_fadeImage.DOColor(_disabledColor, _fadeTransitionTime / 1000.0f).OnComplete(() => {
 									_fadeImage.raycastTarget = false;
 									onDisabled?.Invoke();

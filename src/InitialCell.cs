@@ -32,11 +32,10 @@ public class InitialCell : BaseCell
 	{
 		if (_objectToAim == null)
 			return;
-		// Names are swapped on purpose for Atan2(y, x): dx holds the y difference.
-		float dx = _objectToAim.position.y - transform.position.y;
-		float dy = _objectToAim.position.x - transform.position.x;
+		float dy = _objectToAim.position.y - transform.position.y;
+		float dx = _objectToAim.position.x - transform.position.x;
 		// Minus 90 makes zero point along local up instead of right.
-		float angle = Mathf.Atan2(dx, dy) * Mathf.Rad2Deg - 90f;
+		float angle = Mathf.Atan2(dy, dx) * Mathf.Rad2Deg - 90f;
 		Vector3 wantedRotation = transform.localRotation.eulerAngles + Quaternion.Euler(0f, 0f, angle).eulerAngles;
 		Gizmos.matrix = Matrix4x4.TRS(transform.position, Quaternion.Euler(wantedRotation), Vector3.one);
 		Gizmos.color = Color.yellow;

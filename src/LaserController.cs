@@ -76,8 +76,8 @@ public class LaserController : MonoBehaviour
         {
             // Places the damage zone 1% of the last segment's length past the end point. A final
             // segment of 10 units puts it 0.1 beyond.
-            var localPos = _laserPositions[_laserPositions.Count - 1] + 0.01f * (_laserPositions[_laserPositions.Count - 1] - _laserPositions[_laserPositions.Count - 2]); 
-            _laserDamageZone.transform.position = localPos;
+            var damageZonePosition = _laserPositions[_laserPositions.Count - 1] + 0.01f * (_laserPositions[_laserPositions.Count - 1] - _laserPositions[_laserPositions.Count - 2]); 
+            _laserDamageZone.transform.position = damageZonePosition;
         }
 
         _lineRenderer.widthCurve = CurveLaserWidth(_laserPositions);

@@ -177,12 +177,12 @@ public class MoveCellGroup : BaseCellGroup
         else
         {
             // The ping-pong path moves only the first object and yoyos along the waypoints.
-            var _waypointsPosition = _waypoints.Select(x => x.position).ToArray();
+            var waypointsPosition = _waypoints.Select(x => x.position).ToArray();
 
             ObjectsToMove[0].DOMove(_waypoints[0].position, Vector2.Distance(ObjectsToMove[0].transform.position, _waypoints[0].position) / _moveSpeed).SetEase(Ease.Linear).OnComplete(() =>
             {
                 // With SetSpeedBased the second argument is units per second, not seconds.
-                ObjectsToMove[0].DOPath(_waypointsPosition, _moveSpeed, PathType.Linear, PathMode.TopDown2D).SetSpeedBased().SetLoops(_loopCountWaypoints, LoopType.Yoyo).SetEase(Ease.Linear);
+                ObjectsToMove[0].DOPath(waypointsPosition, _moveSpeed, PathType.Linear, PathMode.TopDown2D).SetSpeedBased().SetLoops(_loopCountWaypoints, LoopType.Yoyo).SetEase(Ease.Linear);
             });
         }
     }
@@ -260,21 +260,21 @@ public class MoveCellGroup : BaseCellGroup
 
             if (_totalLoopsCount < _loopCountWaypoints || _loopCountWaypoints == -1)
             {
-                foreach (var _obj in ObjectsToMove)
+                foreach (var objectToMove in ObjectsToMove)
                 {
-                    Sequence _objSequence = GeneratePingPongSequence(_obj, _totalLoopsCount % 2 == 1);
+                    Sequence nextSequence = GeneratePingPongSequence(objectToMove, _totalLoopsCount % 2 == 1);
 
                     //another waypoint, not first or prev one
-                    int _waypointIndex = _totalLoopsCount % 2 == 1 ? _waypoints.Count - 2 : 1;
+                    int nextWaypointIndex = _totalLoopsCount % 2 == 1 ? _waypoints.Count - 2 : 1;
 
-                    obj.DOMove(_waypoints[_waypointIndex].position, Vector2.Distance(obj.transform.position, _waypoints[_waypointIndex].position) / _moveSpeed).SetEase(Ease.Linear).OnComplete(() =>
+                    obj.DOMove(_waypoints[nextWaypointIndex].position, Vector2.Distance(obj.transform.position, _waypoints[nextWaypointIndex].position) / _moveSpeed).SetEase(Ease.Linear).OnComplete(() =>
                     {
-                        _objSequence.Play();
+                        nextSequence.Play();
                     });
 
-                    _activeWaypointSequences.Add(_objSequence);
+                    _activeWaypointSequences.Add(nextSequence);
 
-                    _objSequence.Play();
+                    nextSequence.Play();
                 }
             }
         });

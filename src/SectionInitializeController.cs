@@ -52,7 +52,7 @@ public class SectionInitializeController : MonoBehaviour, IController
         var cellsInitialData = new List<CellInitialData>();
         // Range with int arguments excludes the upper bound, so this picks one of the three
         // scatter patterns 0–2.
-        var UpDownOrAroundIndex = UnityEngine.Random.Range(0, 3);
+        var upDownOrAroundIndex = UnityEngine.Random.Range(0, 3);
 
         foreach (var cell in cells)
         {
@@ -70,7 +70,7 @@ public class SectionInitializeController : MonoBehaviour, IController
             // fall nor collide in flight.
             cell.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Static;
 
-            switch (UpDownOrAroundIndex)
+            switch (upDownOrAroundIndex)
             {
                 case 0:
                     // Picks a random angle on a 15-unit circle around the server. It leaves a 90°
@@ -134,7 +134,7 @@ public class SectionInitializeController : MonoBehaviour, IController
             // Groups are activated only after physics has been restored.
             if(group.GetType() == typeof(RocketCellGroup))
             {
-                var rocketGroup = (RocketCellGroup)(object)group;
+                var rocketGroup = (RocketCellGroup)group;
                 if (rocketGroup._activateOn == ActivationType.Immediately)
                 {
                     rocketGroup.OnCapture(null);
@@ -146,7 +146,7 @@ public class SectionInitializeController : MonoBehaviour, IController
             }
             else if (group.GetType() == typeof(MoveCellGroup))
             {
-                var moveGroup = (MoveCellGroup)(object)group;
+                var moveGroup = (MoveCellGroup)group;
                 if (moveGroup._activateOn == ActivationType.Immediately)
                 {
                     moveGroup.OnCapture(null);

@@ -147,11 +147,10 @@ public class ServerCell : BaseCell
 	{
 		if(_cellsContainer != null)
 		{
-			// Angle from the aiming point to this server, in degrees, with the same swapped names
-			// as Atan2(y, x).
-			float dx = transform.position.y - objectAimFromPos.y;
-			float dy = transform.position.x - objectAimFromPos.x;
-			float angle = Mathf.Atan2(dx, dy) * Mathf.Rad2Deg;
+			// Angle from the aiming point to this server, in degrees.
+			float dy = transform.position.y - objectAimFromPos.y;
+			float dx = transform.position.x - objectAimFromPos.x;
+			float angle = Mathf.Atan2(dy, dx) * Mathf.Rad2Deg;
 			Container.Get<SectionInitializeController>().InitializeSection(_cellsContainer, angle, transform.position);	
 		}
 	}
@@ -179,9 +178,9 @@ public class ServerCell : BaseCell
 	{
 		if (_objectToAim == null)
 			return;
-		float dx = _objectToAim.position.y - transform.position.y;
-		float dy = _objectToAim.position.x - transform.position.x;
-		float angle = Mathf.Atan2(dx, dy) * Mathf.Rad2Deg;
+		float dy = _objectToAim.position.y - transform.position.y;
+		float dx = _objectToAim.position.x - transform.position.x;
+		float angle = Mathf.Atan2(dy, dx) * Mathf.Rad2Deg;
 		Vector3 wantedRotation = transform.localRotation.eulerAngles + Quaternion.Euler(0f, 0f, angle - 90f).eulerAngles;
 		Gizmos.matrix = Matrix4x4.TRS(transform.position, Quaternion.Euler(wantedRotation), Vector3.one);
 		Gizmos.color = Color.yellow;

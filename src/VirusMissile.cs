@@ -130,17 +130,17 @@ public class VirusMissile : MonoBehaviour, IPoolable
         movementSequence.Play();
     }
 
-    private void CalculatePath(Vector2 _startPoint, Vector2 direction)
+    private void CalculatePath(Vector2 startPoint, Vector2 direction)
     {
         _movementPath = new List<Vector2>();
         _currentReflections = 0;
         // With no hit within 100 units, the missile flies 100 units straight and stops.
-        var data = Physics2D.Raycast(_startPoint, (direction - _startPoint).normalized, 100, _layerMask);
+        var data = Physics2D.Raycast(startPoint, (direction - startPoint).normalized, 100, _layerMask);
         if (data)
         {
             if (data.collider.gameObject.layer == LayerMask.NameToLayer("Mirror"))
             {
-                ReflectFurther(_startPoint, data);
+                ReflectFurther(startPoint, data);
             }
             else
             {
@@ -150,7 +150,7 @@ public class VirusMissile : MonoBehaviour, IPoolable
         }
         else
         {
-            _movementPath.Add(_startPoint + (direction - _startPoint).normalized * 100f);
+            _movementPath.Add(startPoint + (direction - startPoint).normalized * 100f);
         }
     }
 
